@@ -1,0 +1,25 @@
+using BepInEx;
+using BepInEx.Logging;
+using HarmonyLib;
+
+namespace DalsaLia;
+
+/// <summary>
+/// The start: BepInEx adds this component, and its Awake binds the settings and applies every
+/// Harmony patch of the assembly.
+/// </summary>
+[BepInPlugin(Guid, "DalsaLia", "1.0.0")]
+public sealed class Plugin : BaseUnityPlugin
+{
+    internal const string Guid = "dalsalia.camera";
+
+    internal static ManualLogSource Log;
+
+    private void Awake()
+    {
+        Log = Logger;
+        ModConfig.Bind(Config);
+        new Harmony(Guid).PatchAll(typeof(Plugin).Assembly);
+        Log.LogInfo("Loaded.");
+    }
+}

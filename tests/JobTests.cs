@@ -1,0 +1,43 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using DalsaLia;
+using HarmonyLib;
+using UnityEngine;
+using Xunit;
+
+// Harmony patches, settings and engine state are static: one test at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public class JobTests
+{
+    private const float Dt = 1f / 30f;
+    // 1.5 m behind the player, between the eye and the camera at 4 m.
+    private static readonly (Vector3, float) Rock = (new Vector3(0f, 0f, -2f), 0.5f);
+    // 9 m ahead of the camera at 4 m behind the player.
+    private static readonly (Vector3, float) Wall = (new Vector3(0f, 0f, 6f), 1f);
+
+    public JobTests()
+    {
+        Host.Start();
+        ModConfig.SmoothZoomEnabled.Value = true;
+        ModConfig.CollisionAutoZoomEnabled.Value = true;
+        ModConfig.DofEnabled.Value = true;
+        ModConfig.DofQuality.Value = ModConfig.DofMode.LensBlur;
+        ModConfig.WideLensEnabled.Value = false;
+        Host.Build();
+    }
+
+    private static int[] Passes() => Graphics.Blits.Select(b => b.pass).ToArray();
+    private static float Float(string name) => Graphics.Blits[0].material.GetFloat(Shader.PropertyToID(name));
+    private static float Focal => Host.Dof.focalLength;
+
+    [Fact]
+    public void StartBindsTheSettingsAndPatchesAllFiveTargets()
+    {
+        Assert.All(typeof(ModConfig).GetFields(BindingFlags.Static | BindingFlags.NonPublic), f => Assert.NotNull(f.GetValue(null)));
+        Assert.Equal(
+            new[] { "CameraEffects.Awake", "CameraEffects.SetDof", "CameraEffects.UpdateDOF", "GameCamera.CollideRay2", "GameCamera.GetCameraPosition" },
+            Harmony.GetAllPatchedMethods().Select(m => $"{m.DeclaringType.Name}.{m.Name}").OrderBy(n => n));
+    }
+}
