@@ -19,6 +19,8 @@ public sealed class Plugin : BaseUnityPlugin
     {
         Log = Logger;
         ModConfig.Bind(Config);
+        // A changed switch starts the engine over, so nothing glides from a stale distance.
+        ModConfig.SmoothZoomEnabled.SettingChanged += (_, _) => ZoomEngine.Reset();
         new Harmony(Guid).PatchAll(typeof(Plugin).Assembly);
         Log.LogInfo("Loaded.");
     }

@@ -40,4 +40,41 @@ public class JobTests
             new[] { "CameraEffects.Awake", "CameraEffects.SetDof", "CameraEffects.UpdateDOF", "GameCamera.CollideRay2", "GameCamera.GetCameraPosition" },
             Harmony.GetAllPatchedMethods().Select(m => $"{m.DeclaringType.Name}.{m.Name}").OrderBy(n => n));
     }
+
+    [Fact]
+    public void SmoothZoomEasesTowardTheRequestAndKeepsTheGamesDistance()
+    {
+        Host.Frame(Dt);
+        Host.Game.m_distance = 10f;
+        Host.Frame(Dt);
+        Assert.InRange(Host.Distance, 4.1f, 9.9f);
+        Assert.Equal(10f, Host.Game.m_distance);
+        for (var i = 0; i < 20; i++)
+            Host.Frame(Dt);
+        Assert.Equal(10f, Host.Distance, 0.001f);
+    }
+
+    [Fact]
+    public void SmoothZoomRules()
+    {
+        void JumpsStraightToTheRequest(Action setUp)
+        {
+            Host.Build();
+            Host.Frame(Dt);
+            setUp();
+            Host.Game.m_distance = 10f;
+            Host.Frame(Dt);
+            Assert.Equal(10f, Host.Distance, 0.001f);
+        }
+        JumpsStraightToTheRequest(() => Host.LocalPlayer.m_intro = true);
+        JumpsStraightToTheRequest(() => Player.m_localPlayer = null);
+        JumpsStraightToTheRequest(() => ModConfig.SmoothZoomEnabled.Value = false);
+        // Turned back on, it starts from the real distance, not the one it left.
+        ModConfig.SmoothZoomEnabled.Value = true;
+        Host.Frame(Dt);
+        Assert.Equal(10f, Host.Distance, 0.001f);
+
+        Assert.Equal(10f, ZoomEngine.EaseToward(0f, 10f, 0.1f, 10f));
+        Assert.Equal(10f, ZoomEngine.EaseToward(9.9985f, 10f, 0.001f, 10f));
+    }
 }
