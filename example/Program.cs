@@ -16,3 +16,14 @@ for (var i = 0; i < 14; i++)
     Host.Frame(dt);
     Console.WriteLine($"frame {i,2}: requested {Host.Game.m_distance:F2} m, camera at {Host.Distance:F3} m");
 }
+
+Console.WriteLine("\nCollision auto-zoom: a rock stands 1.5 m behind the player for 3 frames.");
+Host.Build();
+Physics.Spheres.Add((new Vector3(0f, 0f, -2f), 0.5f));
+for (var i = 0; i < 14; i++)
+{
+    if (i == 3)
+        Physics.Spheres.Clear();
+    Host.Frame(dt);
+    Console.WriteLine($"frame {i,2}: requested {Host.Game.m_distance:F2} m, camera at {Host.Distance:F3} m");
+}

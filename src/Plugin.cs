@@ -21,6 +21,7 @@ public sealed class Plugin : BaseUnityPlugin
         ModConfig.Bind(Config);
         // A changed switch starts the engine over, so nothing glides from a stale distance.
         ModConfig.SmoothZoomEnabled.SettingChanged += (_, _) => ZoomEngine.Reset();
+        ModConfig.CollisionAutoZoomEnabled.SettingChanged += (_, _) => CollisionAutoZoomEngine.Reset();
         new Harmony(Guid).PatchAll(typeof(Plugin).Assembly);
         Log.LogInfo("Loaded.");
     }

@@ -77,4 +77,54 @@ public class JobTests
         Assert.Equal(10f, ZoomEngine.EaseToward(0f, 10f, 0.1f, 10f));
         Assert.Equal(10f, ZoomEngine.EaseToward(9.9985f, 10f, 0.001f, 10f));
     }
+
+    [Fact]
+    public void CollisionPullsInAtOnceThenEasesBackOutAndHandsBack()
+    {
+        ModConfig.SmoothZoomEnabled.Value = false;
+        Physics.Spheres.Add(Rock);
+        Host.Frame(Dt);
+        Assert.Equal(1.5f, Host.Distance, 0.001f);
+        Physics.Spheres.Clear();
+        var last = Host.Distance;
+        for (var i = 0; i < 20; i++)
+        {
+            Host.Frame(Dt);
+            Assert.InRange(Host.Distance, last, 4f);
+            Assert.True(i > 0 || Host.Distance < 3.9f);
+            last = Host.Distance;
+        }
+        Assert.Equal(4f, Host.Distance, 0.001f);
+        // Handed back: a new request is the game's at once.
+        Host.Game.m_distance = 6f;
+        Host.Frame(Dt);
+        Assert.Equal(6f, Host.Distance, 0.001f);
+    }
+
+    [Fact]
+    public void CollisionRules()
+    {
+        void ClearsAfter(Action between, float expected)
+        {
+            Host.Build();
+            Physics.Spheres.Add(Rock);
+            Host.Frame(Dt);
+            Assert.Equal(1.5f, Host.Distance, 0.001f);
+            Physics.Spheres.Clear();
+            between();
+            Host.Frame(Dt);
+            Assert.Equal(expected, Host.Distance, 0.001f);
+        }
+        ClearsAfter(() => { }, 2.75f);
+        // A gap of more than two frames starts over from the game's result.
+        ClearsAfter(() => Time.frameCount += 2, 4f);
+        // Turned off and on again, it starts over too.
+        ClearsAfter(() =>
+        {
+            ModConfig.CollisionAutoZoomEnabled.Value = false;
+            ModConfig.CollisionAutoZoomEnabled.Value = true;
+        }, 4f);
+        // Off, the game's end is untouched.
+        ClearsAfter(() => ModConfig.CollisionAutoZoomEnabled.Value = false, 4f);
+    }
 }
