@@ -27,3 +27,21 @@ for (var i = 0; i < 14; i++)
     Host.Frame(dt);
     Console.WriteLine($"frame {i,2}: requested {Host.Game.m_distance:F2} m, camera at {Host.Distance:F3} m");
 }
+
+Console.WriteLine("\nLens blur, then the game's depth of field, then the wide lens alone.");
+ModConfig.DofQuality.Value = ModConfig.DofMode.LensBlur;
+Host.Build();
+for (var i = 0; i < 6; i++)
+{
+    if (i == 3)
+        ModConfig.DofQuality.Value = ModConfig.DofMode.Game;
+    if (i == 4)
+        ModConfig.WideLensEnabled.Value = true;
+    Host.Frame(dt);
+    var blits = Graphics.Blits;
+    var blend = blits.Any(b => b.pass == 0)
+        ? $", blend in {blits[0].material.GetFloat(Shader.PropertyToID("_WireKIn")):F3} out {blits[0].material.GetFloat(Shader.PropertyToID("_WireKOut")):F3}"
+        : "";
+    Console.WriteLine($"frame {i}: LensEffect {(Host.CameraObject.GetComponent<LensEffect>().enabled ? "on" : "off")}, " +
+                      $"game DoF {(Host.Dof.enabled ? "on" : "off")}, passes [{string.Join(",", blits.Select(b => b.pass))}]{blend}");
+}

@@ -22,6 +22,10 @@ public sealed class Plugin : BaseUnityPlugin
         // A changed switch starts the engine over, so nothing glides from a stale distance.
         ModConfig.SmoothZoomEnabled.SettingChanged += (_, _) => ZoomEngine.Reset();
         ModConfig.CollisionAutoZoomEnabled.SettingChanged += (_, _) => CollisionAutoZoomEngine.Reset();
+        // The running lens effect takes a changed setting at once.
+        ModConfig.DofEnabled.SettingChanged += (_, _) => LensEffect.Instance?.Refresh();
+        ModConfig.DofQuality.SettingChanged += (_, _) => LensEffect.Instance?.Refresh();
+        ModConfig.WideLensEnabled.SettingChanged += (_, _) => LensEffect.Instance?.Refresh();
         new Harmony(Guid).PatchAll(typeof(Plugin).Assembly);
         Log.LogInfo("Loaded.");
     }

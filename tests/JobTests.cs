@@ -127,4 +127,46 @@ public class JobTests
         // Off, the game's end is untouched.
         ClearsAfter(() => ModConfig.CollisionAutoZoomEnabled.Value = false, 4f);
     }
+
+    [Fact]
+    public void LensBlurReplacesTheGamesDepthOfField()
+    {
+        Host.Frame(Dt);
+        Assert.True(Host.CameraObject.GetComponent<LensEffect>().enabled);
+        Assert.False(Host.Dof.enabled);
+        Assert.Equal(new[] { 0, 1, 2, 3, 4 }, Passes());
+        Assert.Equal(1f, Float("_WireKIn"));
+        Host.Frame(Dt);
+        Assert.Equal(1f - MathF.Exp(-3f * Dt / ModConfig.DofBlurInTime.Value), Float("_WireKIn"), 1e-5f);
+        Assert.Equal(1f - MathF.Exp(-3f * Dt / ModConfig.DofClearTime.Value), Float("_WireKOut"), 1e-5f);
+    }
+
+    [Fact]
+    public void LensRules()
+    {
+        var effect = Host.CameraObject.GetComponent<LensEffect>();
+        // Settings changes refresh the running effect: the game's depth of field back, the wide lens alone.
+        ModConfig.DofQuality.Value = ModConfig.DofMode.Game;
+        Assert.False(effect.enabled);
+        ModConfig.WideLensEnabled.Value = true;
+        Host.Frame(Dt);
+        Assert.True(Host.Dof.enabled);
+        Assert.Equal(new[] { 5 }, Passes());
+        Assert.Equal(ModConfig.WideLensBarrel.Value, Float("_WireBarrel"));
+        ModConfig.DofQuality.Value = ModConfig.DofMode.LensBlur;
+        Host.Frame(Dt);
+        Assert.False(Host.Dof.enabled);
+        Assert.Equal(new[] { 0, 1, 2, 3, 4, 5 }, Passes());
+        // On a ship the far blur is capped.
+        Host.LocalPlayer.m_controlledShip = new GameObject().AddComponent<Ship>();
+        Host.Frame(Dt);
+        Assert.Equal(1f / Host.Effects.m_dofMinDistanceShip, Float("_WireFarCap"), 1e-6f);
+        // The game turning its depth of field off turns the lens blur off and leaves its own off.
+        ModConfig.WideLensEnabled.Value = false;
+        Host.Effects.SetDof(false);
+        Host.Frame(Dt);
+        Assert.False(effect.enabled);
+        Assert.False(Host.Dof.enabled);
+        Assert.Empty(Passes());
+    }
 }
