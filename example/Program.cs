@@ -28,6 +28,20 @@ for (var i = 0; i < 14; i++)
     Console.WriteLine($"frame {i,2}: requested {Host.Game.m_distance:F2} m, camera at {Host.Distance:F3} m");
 }
 
+Console.WriteLine("\nDepth-of-field focus (game's depth of field): a wall 9 m ahead comes and goes.");
+ModConfig.DofQuality.Value = ModConfig.DofMode.Game;
+Host.Build();
+for (var i = 0; i < 14; i++)
+{
+    if (i == 2)
+        Physics.Spheres.Add((new Vector3(0f, 0f, 6f), 1f));
+    if (i == 8)
+        Physics.Spheres.Clear();
+    Host.Frame(dt);
+    var target = Physics.Spheres.Count > 0 ? "9" : $"{Host.Effects.m_dofMaxDistance:F0}";
+    Console.WriteLine($"frame {i,2}: focus target {target} m, focal length {Host.Dof.focalLength:F2} m");
+}
+
 Console.WriteLine("\nLens blur, then the game's depth of field, then the wide lens alone.");
 ModConfig.DofQuality.Value = ModConfig.DofMode.LensBlur;
 Host.Build();

@@ -128,6 +128,55 @@ public class JobTests
         ClearsAfter(() => ModConfig.CollisionAutoZoomEnabled.Value = false, 4f);
     }
 
+    private static float Eased(float from, float to, float tau) =>
+        MathF.Exp(MathF.Log(from) + (MathF.Log(to) - MathF.Log(from)) * (1f - MathF.Exp(-3f * Dt / tau)));
+
+    [Fact]
+    public void FocusJumpsFirstThenMovesInLogSpace()
+    {
+        ModConfig.DofQuality.Value = ModConfig.DofMode.Game;
+        Physics.Spheres.Add(Wall);
+        // After a pause the focus jumps.
+        Host.Frame(1f);
+        Assert.Equal(9f, Focal, 0.001f);
+        Physics.Spheres.Clear();
+        Host.Frame(Dt);
+        Assert.Equal(Eased(9f, 100f, ModConfig.DofClearTime.Value), Focal, 0.001f);
+        var from = Focal;
+        Physics.Spheres.Add(Wall);
+        Host.Frame(Dt);
+        Assert.Equal(Eased(from, 9f, ModConfig.DofBlurInTime.Value), Focal, 0.001f);
+    }
+
+    [Fact]
+    public void FocusRules()
+    {
+        ModConfig.DofQuality.Value = ModConfig.DofMode.Game;
+        Host.Frame(1f);
+        Assert.Equal(100f, Focal, 0.001f);
+        // Off, the game's own update jumps.
+        ModConfig.DofEnabled.Value = false;
+        Physics.Spheres.Add(Wall);
+        Host.Frame(Dt);
+        Assert.Equal(9f, Focal, 0.001f);
+        // Auto-focus off, or the game's depth of field off: the focal length stays.
+        ModConfig.DofEnabled.Value = true;
+        Physics.Spheres.Clear();
+        Host.Effects.m_dofAutoFocus = false;
+        Host.Frame(1f);
+        Assert.Equal(9f, Focal, 0.001f);
+        Host.Effects.m_dofAutoFocus = true;
+        Host.Effects.SetDof(false);
+        Host.Frame(1f);
+        Assert.Equal(9f, Focal, 0.001f);
+        // On a ship the target is at least the ship's near limit.
+        Host.Effects.SetDof(true);
+        Host.LocalPlayer.m_controlledShip = new GameObject().AddComponent<Ship>();
+        Physics.Spheres.Add(Wall);
+        Host.Frame(1f);
+        Assert.Equal(Host.Effects.m_dofMinDistanceShip, Focal, 0.001f);
+    }
+
     [Fact]
     public void LensBlurReplacesTheGamesDepthOfField()
     {
