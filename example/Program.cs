@@ -6,6 +6,8 @@ using UnityEngine;
 
 const float dt = 1f / 30f;
 Host.Start();
+void PrintDistance(int i) =>
+    Console.WriteLine($"frame {i,2}: requested {Host.Game.m_distance:F2} m, camera at {Host.Distance:F3} m");
 Console.WriteLine("Patched: " + string.Join(", ", Harmony.GetAllPatchedMethods().Select(m => $"{m.DeclaringType.Name}.{m.Name}")));
 
 Console.WriteLine("\nSmooth zoom: the player scrolls from 4 m to 10 m.");
@@ -14,7 +16,7 @@ for (var i = 0; i < 14; i++)
 {
     Host.Game.m_distance = i < 2 ? 4f : 10f;
     Host.Frame(dt);
-    Console.WriteLine($"frame {i,2}: requested {Host.Game.m_distance:F2} m, camera at {Host.Distance:F3} m");
+    PrintDistance(i);
 }
 
 Console.WriteLine("\nCollision auto-zoom: a rock stands 1.5 m behind the player for 3 frames.");
@@ -25,7 +27,7 @@ for (var i = 0; i < 14; i++)
     if (i == 3)
         Physics.Spheres.Clear();
     Host.Frame(dt);
-    Console.WriteLine($"frame {i,2}: requested {Host.Game.m_distance:F2} m, camera at {Host.Distance:F3} m");
+    PrintDistance(i);
 }
 
 Console.WriteLine("\nDepth-of-field focus (game's depth of field): a wall 9 m ahead comes and goes.");

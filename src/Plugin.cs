@@ -1,3 +1,4 @@
+using System;
 using BepInEx;
 using BepInEx.Logging;
 using HarmonyLib;
@@ -23,9 +24,10 @@ public sealed class Plugin : BaseUnityPlugin
         ModConfig.SmoothZoomEnabled.SettingChanged += (_, _) => ZoomEngine.Reset();
         ModConfig.CollisionAutoZoomEnabled.SettingChanged += (_, _) => CollisionAutoZoomEngine.Reset();
         // The running lens effect takes a changed setting at once.
-        ModConfig.DofEnabled.SettingChanged += (_, _) => LensEffect.Instance?.Refresh();
-        ModConfig.DofQuality.SettingChanged += (_, _) => LensEffect.Instance?.Refresh();
-        ModConfig.WideLensEnabled.SettingChanged += (_, _) => LensEffect.Instance?.Refresh();
+        EventHandler refreshLens = (_, _) => LensEffect.Instance?.Refresh();
+        ModConfig.DofEnabled.SettingChanged += refreshLens;
+        ModConfig.DofQuality.SettingChanged += refreshLens;
+        ModConfig.WideLensEnabled.SettingChanged += refreshLens;
         new Harmony(Guid).PatchAll(typeof(Plugin).Assembly);
         Log.LogInfo("Loaded.");
     }
