@@ -48,7 +48,7 @@ internal static class DepthOfFieldPatch
         if (player == null || player.GetControlledShip() != null)
             dofMin = Mathf.Max(dofMin, __instance.m_dofMinDistanceShip);
         // Floor of 0.1 keeps the logarithm below finite.
-        var target = Mathf.Max(new[] { focal, dofMin, 0.1f });
+        var target = Mathf.Max(focal, dofMin, 0.1f);
 
         var now = Time.unscaledTime;
         var v = Mathf.Max(dof.focalLength, 0.1f);
