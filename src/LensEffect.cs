@@ -80,8 +80,7 @@ internal sealed class LensEffect : MonoBehaviour
             }
             // HideAndDontSave keeps the material out of the scene so it is neither saved nor
             // unloaded with it.
-            var material = new Material(shader) { hideFlags = HideFlags.HideAndDontSave };
-            _material = material;
+            _material = new Material(shader) { hideFlags = HideFlags.HideAndDontSave };
         }
         return _material;
     }
