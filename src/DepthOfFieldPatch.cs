@@ -51,7 +51,7 @@ internal static class DepthOfFieldPatch
         var target = Mathf.Max(focal, dofMin, 0.1f);
 
         var now = Time.unscaledTime;
-        var v = Mathf.Max(dof.focalLength, 0.1f);
+        var current = Mathf.Max(dof.focalLength, 0.1f);
         if (_lastTime < 0f || now - _lastTime > 0.5f)
         {
             // First frame or after a pause: jump straight to the target.
@@ -63,12 +63,12 @@ internal static class DepthOfFieldPatch
         _lastTime = now;
         // A target nearer than the current focus uses the blur-in time; a farther one uses the
         // clear time.
-        var tau = target < v ? ModConfig.DofBlurInTime.Value : ModConfig.DofClearTime.Value;
+        var tau = target < current ? ModConfig.DofBlurInTime.Value : ModConfig.DofClearTime.Value;
         // Example: dt 0.016, tau 0.5 gives 1 − e^−0.096 ≈ 0.09. After tau seconds about 95% of the
         // gap is covered.
         var frac = 1f - Mathf.Exp(-3f * dt / Mathf.Max(tau, 0.01f));
         // In log space equal fractions cover equal ratios: halfway from 2 to 200 is 20, not 101.
-        dof.focalLength = Mathf.Exp(Mathf.Lerp(Mathf.Log(v), Mathf.Log(target), frac));
+        dof.focalLength = Mathf.Exp(Mathf.Lerp(Mathf.Log(current), Mathf.Log(target), frac));
         return false;
     }
 }
